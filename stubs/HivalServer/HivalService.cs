@@ -10,7 +10,7 @@ using Mono.Data.Sqlite;
 
 namespace HivalServer
 {
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, IncludeExceptionDetailInFaults = true)]
     public class HivalService : IHivalWcfService
     {
         private static readonly SqliteConnection db = OpenDatabase();
