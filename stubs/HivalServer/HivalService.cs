@@ -65,9 +65,9 @@ namespace HivalServer
             }
         }
 
-        private static string Table(string provider)
+        private static string Quoted(string name)
         {
-            return "\"" + provider.Replace("\"", "\"\"") + "\"";
+            return "\"" + name.Replace("\"", "\"\"") + "\"";
         }
 
         private void CheckLogin()
@@ -125,7 +125,7 @@ namespace HivalServer
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object[] Params, ref object OwnerData)
         {
             CheckLogin();
-            object[] rows = Query(CommandText == "" ? "SELECT * FROM " + Table(ProviderName) : CommandText, Params, Count);
+            object[] rows = Query(CommandText == "" ? "SELECT * FROM " + Quoted(ProviderName) : CommandText, Params, Count);
             RecsOut = rows.Length;
             return rows;
         }
@@ -134,7 +134,7 @@ namespace HivalServer
         {
             CheckLogin();
             object[] key = (object[])AS_GetParams(ProviderName, ref OwnerData);
-            return Query("SELECT * FROM " + Table(ProviderName) + " WHERE " + Table((string)key[0]) + " = ?", new object[] { Row }, 1).FirstOrDefault();
+            return Query("SELECT * FROM " + Quoted(ProviderName) + " WHERE " + Quoted((string)key[0]) + " = ?", new object[] { Row }, 1).FirstOrDefault();
         }
 
         public object AS_DataRequest(string ProviderName, object[] Data)
@@ -151,7 +151,7 @@ namespace HivalServer
             {
                 try
                 {
-                    Query("INSERT INTO " + Table(ProviderName) + " VALUES (" + string.Join(", ", row.Select(value => "?")) + ")", row);
+                    Query("INSERT INTO " + Quoted(ProviderName) + " VALUES (" + string.Join(", ", row.Select(value => "?")) + ")", row);
                 }
                 catch (SqliteException ex)
                 {
