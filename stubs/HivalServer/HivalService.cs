@@ -65,6 +65,11 @@ namespace HivalServer
             }
         }
 
+        private static object[] FirstColumn(string sql, object[] values)
+        {
+            return Query(sql, values).Select(row => ((object[])row)[0]).ToArray();
+        }
+
         private static string Quoted(string name)
         {
             return "\"" + name.Replace("\"", "\"\"") + "\"";
@@ -113,13 +118,13 @@ namespace HivalServer
         public object AS_GetProviderNames()
         {
             CheckLogin();
-            return string.Join(",", Query("SELECT name FROM sqlite_master WHERE type = 'table'", null).Select(row => ((object[])row)[0]));
+            return string.Join(",", FirstColumn("SELECT name FROM sqlite_master WHERE type = 'table'", null));
         }
 
         public object AS_GetParams(string ProviderName, ref object OwnerData)
         {
             CheckLogin();
-            return Query("SELECT name FROM pragma_table_info(?)", new object[] { ProviderName }).Select(row => ((object[])row)[0]).ToArray();
+            return FirstColumn("SELECT name FROM pragma_table_info(?)", new object[] { ProviderName });
         }
 
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object[] Params, ref object OwnerData)
@@ -212,7 +217,7 @@ namespace HivalServer
         public void BuscarPathProgramaArreglo(object[] pArrPrograma, string pStParams, string pStTipUsua, string pStCodUsua, out object[] pDataOUT)
         {
             CheckLogin();
-            pDataOUT = pArrPrograma.Select(code => (object)Query("SELECT RUTA FROM PROGRAMAS WHERE CODIGO = ?", new object[] { code }).Select(row => ((object[])row)[0] + " " + pStParams).FirstOrDefault()).ToArray();
+            pDataOUT = pArrPrograma.Select(code => (object)FirstColumn("SELECT RUTA FROM PROGRAMAS WHERE CODIGO = ?", new object[] { code }).Select(path => path + " " + pStParams).FirstOrDefault()).ToArray();
         }
     }
 }
