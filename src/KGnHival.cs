@@ -386,6 +386,10 @@ namespace KGnHivalBD
             // Kept so InicializaServer can rebuild the channel with the same two values.
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
 
             KactusDiscovery.ServiceWrapper<KGnHivalBD.ServiceReference.IHivalWcfService> channel = new KactusDiscovery.ServiceWrapper<KGnHivalBD.ServiceReference.IHivalWcfService>(valueA, valueB);
             com = channel.Channel;
