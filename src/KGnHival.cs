@@ -54,8 +54,7 @@ namespace KGnHivalBD
         {
             try
             {
-                object rh = null;
-                rh = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object rh = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null result becomes DBNull.Value, so a COM caller receives a Null variant
                 // instead of an empty one.
                 if (rh == null)
@@ -75,8 +74,7 @@ namespace KGnHivalBD
             {
                 this.InicializaServer();
 
-                object rh = null;
-                rh = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object rh = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (rh == null)
                 {
                     return DBNull.Value;
@@ -90,8 +88,7 @@ namespace KGnHivalBD
             {
                 this.InicializaServer();
 
-                object rh = null;
-                rh = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object rh = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (rh == null)
                 {
                     return DBNull.Value;
@@ -111,7 +108,7 @@ namespace KGnHivalBD
 
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object Params, ref object OwnerData)
         {
-            object[] param = null;
+            object[] param;
 
             if (CommandText == null)
             {
@@ -137,8 +134,7 @@ namespace KGnHivalBD
             }
             try
             {
-                object rh = null;
-                rh = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref param, ref OwnerData);
+                object rh = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref param, ref OwnerData);
 
                 // The caller's Params is always reset to an empty string, so parameter values
                 // updated by the server through the ref array are not passed back.
@@ -153,8 +149,7 @@ namespace KGnHivalBD
             {
                 this.InicializaServer();
 
-                object rh = null;
-                rh = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref param, ref OwnerData);
+                object rh = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref param, ref OwnerData);
                 Params = "";
                 return rh;
             }
@@ -162,8 +157,7 @@ namespace KGnHivalBD
             {
                 this.InicializaServer();
 
-                object rh = null;
-                rh = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref param, ref OwnerData);
+                object rh = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref param, ref OwnerData);
 
                 Params = "";
                 return rh;
@@ -178,7 +172,7 @@ namespace KGnHivalBD
         {
             // This cast runs outside the try, so a non-array, non-DBNull value fails with an
             // InvalidCastException that is not converted to a COMException.
-            object[] param = null;
+            object[] param;
             if (!(Data is DBNull))
             {
                 param = (object[])Data;
