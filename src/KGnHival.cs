@@ -123,7 +123,7 @@ namespace KGnHivalBD
 
             // Any value that is not already an array is sent as the single element of a new array.
             // For example, the string "X" becomes { "X" }.
-            if (Params is object[] && !(Params is System.DBNull))
+            if (Params is object[])
             {
                 param = (object[])Params;
             }
