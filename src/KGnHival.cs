@@ -42,8 +42,8 @@ namespace KGnHivalBD
         private object g_data_out;
         private string g_Txterror;
 
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
         /// <summary>
         /// Inactivity text shown to the COM caller on timeouts, and on communication failures where
         /// no reconnect is attempted. It is appended directly to the exception type name.
@@ -366,7 +366,7 @@ namespace KGnHivalBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // The output and error of the replayed login go to fields rather than back to any
             // caller.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -378,8 +378,8 @@ namespace KGnHivalBD
         public void Set_Appserver(string valueA, string valueB)
         {
             // Kept so InicializaServer can rebuild the channel with the same two values.
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = valueA;
+            g_port = valueB;
             if (com != null)
             {
                 ((IClientChannel)com).Abort();
