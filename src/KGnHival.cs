@@ -512,8 +512,7 @@ namespace KGnHivalBD
             {
                 // The cast sits inside the try, so a non-array input surfaces as a COMException.
                 object[] arr = (object[])pDataIN;
-                int rh = com.GenerarRMT(arr);
-                return rh;
+                return com.GenerarRMT(arr);
             }
             catch (System.ServiceModel.FaultException ex)
             {
